@@ -278,6 +278,9 @@ public partial class ProgramSimulatorPage : Page
             lbHitsValue.Content = meltatro.TargetsHit[0];
             lbMissesValue.Content = meltatro.TargetsMissed[0];
         }
+        ProgramPackage.ProgramRating.UpdateProgramState();
+        if (ProgramPackage.ProgramType == "t")
+            interpreter.MeltaTroLedScoreDisplay.UpdateProgramState();
     }
 
     #region Event handling

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Threading;
 using belvezo.Localization;
-using belvezo.Programs.Statements;
 using belvezo.Util;
 
 namespace belvezo.Programs
@@ -26,6 +25,8 @@ namespace belvezo.Programs
     private Dictionary<String, Dictionary<String, String>> _strings = new Dictionary<string, Dictionary<String, String>>();
     private List<List<LayoutItem>> _lines = new List<List<LayoutItem>>();
     private List<string> _formatStrings = new List<string>();
+    private List<double> _fontSizes = new List<double>();
+    private List<FontWeight> _fontWeights = new List<FontWeight>();
 
     public MeltaTroProgramRating(MeltaTroInterface intf, belvezo.Pages.ProgramSimulatorPage simPage)
     {
@@ -124,6 +125,8 @@ namespace belvezo.Programs
     public void AddLine(String format, double fontSize, FontWeight fontWeight)
     {
       _formatStrings.Add(format);
+      _fontSizes.Add(fontSize);
+      _fontWeights.Add(fontWeight);
       _lines.Add(new List<LayoutItem>());
       List<LayoutItem> items = _lines[_lines.Count - 1];
       String itemName = "";
@@ -196,19 +199,21 @@ namespace belvezo.Programs
     {
       _lines.Clear();
       _formatStrings.Clear();
+      _fontSizes.Clear();
+      _fontWeights.Clear();
     }
 
     public double GetFontSize(int lineNr)
     {
-      if (statusPage != null && lineNr < statusPage.Lines.Length)
-        return statusPage.Lines[lineNr].FontSize;
+      if (lineNr < _fontSizes.Count)
+        return _fontSizes[lineNr];
       return 12;
     }
 
     public FontWeight GetFontWeight(int lineNr)
     {
-      if (statusPage != null && lineNr < statusPage.Lines.Length)
-        return statusPage.Lines[lineNr].FontWeight;
+      if (lineNr < _fontWeights.Count)
+        return _fontWeights[lineNr];
       return FontWeights.Normal;
     }
 
@@ -227,6 +232,8 @@ namespace belvezo.Programs
       _strings.Clear();
       _lines.Clear();
       _formatStrings.Clear();
+      _fontSizes.Clear();
+      _fontWeights.Clear();
 
       if (statusPage != null)
         foreach (var l in statusPage.Lines)

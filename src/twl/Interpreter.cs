@@ -1043,7 +1043,7 @@ namespace belvezo.twl
 
         public static void lsd_color_bits(Interpreter interpreter)
         {
-            interpreter.push_d(new TwlInt(interpreter.MeltaTroLedScoreDisplay.Display.PixelRows));
+            interpreter.push_d(new TwlInt(interpreter.MeltaTroLedScoreDisplay.Display.ColorBits));
         }
 
         /// <summary>
@@ -1064,7 +1064,7 @@ namespace belvezo.twl
             StdLib.twi_to_int(interpreter);
             TwlData d1 = interpreter.pop();
 
-            interpreter.MeltaTroLedScoreDisplay.Display.SetLineParameters((byte)(int)d5.Value, (byte)(int)d4.Value, (byte)(int)d3.Value, d2.Equals(TwlBoolean.True), (TextAlignment)(int)d1.Value);
+            interpreter.MeltaTroLedScoreDisplay.Display.SetLineParameters((byte)(int)d5.Value, (byte)(int)d4.Value, (byte)(int)d3.Value, d2.IsEqual(TwlBoolean.True), (TextAlignment)(int)d1.Value);
 
             interpreter.push_d(new TwlNull());
         }
