@@ -1,4 +1,4 @@
-// Stand-in for the XamlAnimatedGif library (AnimationBehavior), which NuGet does not serve here.
+// Stand-in for XamlAnimatedGif's AnimationBehavior.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -11,7 +11,7 @@ using System.Windows.Threading;
 namespace XamlAnimatedGif
 {
     /// <summary>
-    /// Plays an animated GIF in an Image: SourceUri loads it, AutoStart runs it, RepeatBehavior says how often.
+    /// Plays an animated GIF in an Image: SourceUri loads it and it loops until SourceUri changes.
     /// </summary>
     public static class AnimationBehavior
     {
@@ -58,28 +58,14 @@ namespace XamlAnimatedGif
             ComposeFrames(decoder, frames, delays);
             image.Source = frames[0];
 
-            if (frames.Count < 2 || !(bool)image.GetValue(AutoStartProperty))
+            if (frames.Count < 2)
                 return;
 
-            var repeat = (RepeatBehavior)image.GetValue(RepeatBehaviorProperty);
-            var started = DateTime.Now;
             int index = 0;
-            int loops = 0;
             var timer = new DispatcherTimer { Interval = delays[0] };
             timer.Tick += (s, a) =>
             {
                 index = (index + 1) % frames.Count;
-                if (index == 0)
-                {
-                    loops++;
-                    bool done = repeat.HasCount ? loops >= repeat.Count :
-                                repeat.HasDuration && DateTime.Now - started >= repeat.Duration;
-                    if (done)
-                    {
-                        timer.Stop();
-                        return;
-                    }
-                }
                 image.Source = frames[index];
                 timer.Interval = delays[index];
             };

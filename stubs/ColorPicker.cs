@@ -1,4 +1,4 @@
-// Stand-in for the Xceed.Wpf.Toolkit library (ColorPicker, ColorItem), which NuGet does not serve here.
+// Stand-in for Xceed.Wpf.Toolkit's ColorPicker and ColorItem.
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -15,27 +15,20 @@ namespace Xceed.Wpf.Toolkit
             Name = name;
         }
 
-        public Color? Color { get; set; }
+        public Color? Color { get; }
 
-        public string Name { get; set; }
+        public string Name { get; }
     }
 
     /// <summary>
-    /// A drop-down list of AvailableColors, followed by a few standard colours while ShowStandardColors is on.
+    /// A drop-down list of AvailableColors.
     /// </summary>
     public class ColorPicker : ComboBox
     {
         public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register("SelectedColor", typeof(Color?), typeof(ColorPicker),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedColorChanged));
 
-        static readonly ColorItem[] StandardColors =
-        {
-            new ColorItem(Colors.Black, "Black"), new ColorItem(Colors.White, "White"), new ColorItem(Colors.Red, "Red"),
-            new ColorItem(Colors.Green, "Green"), new ColorItem(Colors.Blue, "Blue"), new ColorItem(Colors.Yellow, "Yellow")
-        };
-
         private ObservableCollection<ColorItem> availableColors = new ObservableCollection<ColorItem>();
-        private bool showStandardColors = true;
 
         public event RoutedPropertyChangedEventHandler<Color?> SelectedColorChanged;
 
@@ -53,8 +46,7 @@ namespace Xceed.Wpf.Toolkit
 
         public bool ShowStandardColors
         {
-            get { return showStandardColors; }
-            set { showStandardColors = value; FillItems(); }
+            set { FillItems(); }
         }
 
         public Color? SelectedColor
@@ -65,7 +57,7 @@ namespace Xceed.Wpf.Toolkit
 
         private void FillItems()
         {
-            ItemsSource = showStandardColors ? availableColors.Concat(StandardColors).ToList() : availableColors.ToList();
+            ItemsSource = availableColors.ToList();
             SelectItemOf(SelectedColor);
         }
 

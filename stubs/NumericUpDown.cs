@@ -1,4 +1,4 @@
-// Stand-in for the Xceed.Wpf.Toolkit library (IntegerUpDown, DoubleUpDown), which NuGet does not serve here.
+// Stand-in for Xceed.Wpf.Toolkit's IntegerUpDown and DoubleUpDown.
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;

@@ -45,7 +45,7 @@ namespace Multimedia
 		public TimerMode Mode { get; set; }
 
 		/// <summary>
-		/// Period in milliseconds, within the bounds the device reports; a change restarts a running timer.
+		/// Period in milliseconds, within the bounds the device reports; it takes effect at the next Start.
 		/// </summary>
 		public int Period
 		{
@@ -55,11 +55,6 @@ namespace Multimedia
 				if (value < caps.periodMin || value > caps.periodMax)
 					throw new ArgumentOutOfRangeException("Period", value, string.Format("The period must lie between {0} and {1} ms.", caps.periodMin, caps.periodMax));
 				period = value;
-				if (running)
-				{
-					Stop();
-					Start();
-				}
 			}
 		}
 

@@ -199,7 +199,6 @@ namespace belvezo.twl
 		public TwlList(List<TwlData> value) { this.value = value; }
 
 		public override object Value => value;
-		public override string ToString() => string.Concat<TwlData>(value);
 	}
 
 	/// <summary>
