@@ -112,7 +112,7 @@ namespace belvezo.Pages
 			XamlAnimatedGif.AnimationBehavior.SetSourceUri(imgProgramImage, null);
 			if (lbPrograms.SelectedItem != null)
 			{
-				lbProgramName.Content = SelectedProgramName;
+				lbProgramName.Text = SelectedProgramName;
 				lastSelectedProgram = lbPrograms.SelectedIndex;
 			}
 			// Reading the image size can throw InvalidOperationException; the image is then hidden

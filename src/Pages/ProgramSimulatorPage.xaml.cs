@@ -280,7 +280,7 @@ public partial class ProgramSimulatorPage : Page
         }
         ProgramPackage.ProgramRating.UpdateProgramState();
         if (ProgramPackage.ProgramType == "t")
-            interpreter.MeltaTroLedScoreDisplay.UpdateProgramState();
+            interpreter?.MeltaTroLedScoreDisplay.UpdateProgramState();
     }
 
     #region Event handling
@@ -293,6 +293,13 @@ public partial class ProgramSimulatorPage : Page
     {
         LoadProgram();
     }
+
+    private void Page_Unloaded(object sender, RoutedEventArgs e)
+    {
+        UnloadProgram();
+        meltatro.ResetProgramState();
+    }
+
     private void meltatroArea_AreaMouseDown(object sender, MeltaTroArea.Position e)
     {
         meltatroButtonPressed(e.Column, e.Row);

@@ -96,6 +96,7 @@ public partial class SettingsPage : Page
         // Paths are stored as one semicolon-separated string. A null or empty value gives an empty
         // list, and empty segments are skipped.
         string[] dirs = dirList?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
+        lbSearchPaths.Items.Clear();
         foreach (string dir in dirs)
         {
             lbSearchPaths.Items.Add(dir);

@@ -159,6 +159,7 @@ namespace belvezo.Pages
         {
             // Must run after FillProgramList, since the starter list is taken from the packages
             // shown in lbPrograms.
+            cbStarter.Items.Clear();
             foreach (DragableProgramListBoxItem li in lbPrograms.Items)
             {
                 if (li.Content.Tags.Contains(TagList.Instance["touch_and_go"]))

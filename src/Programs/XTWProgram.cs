@@ -311,10 +311,10 @@ namespace belvezo.Programs
             foreach (Light l in players[p].Lit)
                 meltatro.LightOff(l.X, l.Y);
             players[p].Done = true;
-            meltatro.ProgramEnd(p);
             meltatro.PostEvent(ProgramPackage, EventName("ProgramEnd", p));
             if (Array.TrueForAll(players, s => s.Done))
             {
+                meltatro.ProgramEnd(p);
                 meltatro.StopTimer(timer);
                 meltatro.EndEvent(ProgramPackage, "BackgroundSound");
             }

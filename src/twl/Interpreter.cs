@@ -729,6 +729,8 @@ namespace belvezo.twl
 				// The lock on this object serialises Eval calls with UnloadProgram.
 				lock ( this )
 				{
+					// Each call reports its own first fault, not one of an earlier call.
+					error_pc = 0;
 					// Wert auf den Stack legen
 					if ( parameters != null )
 						for ( int i = parameters.Length - 1; i >= 0; i-- )
