@@ -47,7 +47,7 @@ namespace belvezo.Controls
             // Keyboard focus changes alone don't raise Selected or Unselected, so the text colour
             // is corrected here: white while the item is both focused and selected, black while it
             // is selected but has lost focus. Unselected items are left unchanged.
-            if (this.IsFocused)
+            if (this.IsKeyboardFocused)
             {
                 if (this.IsSelected)
                 {

@@ -106,11 +106,10 @@ namespace belvezo.Controls
 			System.Windows.DependencyObject sender,
 			System.Windows.DependencyPropertyChangedEventArgs eventArgs)
 		{
-			// Text reads from ButtonText, so this guard also fails while ButtonText has no text,
-			// in which case the new value is not copied.
-			if (sender != null && ((ImageButton)sender).Text != null)
+			// A null value clears and collapses the text like an empty one.
+			if (sender != null && ((ImageButton)sender).ButtonText != null)
 			{
-				((ImageButton)sender).Text = eventArgs.NewValue.ToString();
+				((ImageButton)sender).Text = (string)eventArgs.NewValue;
 			}
 		}
 

@@ -177,6 +177,9 @@ namespace belvezo.Pages
 					break;
 			}
 
+			// Loaded runs again when the page is reached by going back, and the selected targets
+			// must keep their colours.
+			busy = true;
 			cpPlayer1Color.AvailableColors = ProgramEditor.GetStandardColors();
 			cpPlayer1Color.ShowStandardColors = false;
 			cpPlayer1Color.SelectedColor = cpPlayer1Color.AvailableColors[0].Color;
@@ -184,6 +187,7 @@ namespace belvezo.Pages
 			cpPlayer2Color.AvailableColors = ProgramEditor.GetStandardColors();
 			cpPlayer2Color.ShowStandardColors = false;
 			cpPlayer2Color.SelectedColor = cpPlayer2Color.AvailableColors[0].Color;
+			busy = false;
 
 			if (!program.TwoPlayers)
 			{

@@ -231,6 +231,12 @@ namespace belvezo.Pages
 
         private void btnExportToUsb_Click(object sender, RoutedEventArgs e)
         {
+            // Without an installed starter there is no definition to export.
+            if (cbStarter.SelectedItem == null)
+            {
+                MainWindow.Instance.ShowQuickMessage(LanguageDictionary.Current["TouchAndGoPage:ExportFailedDueToMissingDefinitionFile"], MainWindow.QuickMessageIcon.Bad, 3000);
+                return;
+            }
             // Saving first makes the definition file on disk match what is shown. If the operator
             // declines to save an empty definition, the older file is exported.
             btnSave_Click(sender, e);

@@ -217,16 +217,15 @@ namespace belvezo.Programs
     }
 
     /// <summary>
-    /// The wall is split into left and right halves, player 0 on the left. Only lit cells are
-    /// switched off. The loop bounds come from the default wall size in settings, not from Width
-    /// and Height, yet the coordinates still pass through the margin shift.
+    /// The playing field is split into left and right halves, player 0 on the left. Only lit cells
+    /// are switched off.
     /// </summary>
     public void Clear_p(int player)
     {
       // Any player number folds to 0 or 1, so 2 means the left half and 3 the right.
       player %= 2;
-      System.Int32 ysize = belvezo.Properties.Settings.Default.DefaultMeltaTroHeight;
-      System.Int32 xsize = belvezo.Properties.Settings.Default.DefaultMeltaTroWidth;
+      System.Int32 ysize = Height;
+      System.Int32 xsize = Width;
       for (int y = 0; y < ysize; y++)
       {
         for (int x = player * (xsize / 2); x < (player * (xsize / 2)) + (xsize / 2); x++)
@@ -325,13 +324,15 @@ namespace belvezo.Programs
     }
 
     /// <summary>
-    /// The null check covers a tick that arrives after ResetProgramState has cleared the timer.
+    /// The null check covers a tick that arrives after ResetProgramState has cleared the timer;
+    /// the field is read once, as ResetProgramState may clear it at any moment.
     /// </summary>
     private void programTimer_Tick(object sender, EventArgs e)
     {
-      if (programTimer == null)
+      var timer = programTimer;
+      if (timer == null)
         return;
-      lock (programTimer)
+      lock (timer)
       {
         UpdateProgramState();
       }

@@ -218,9 +218,8 @@ namespace belvezo.Programs
                         return;
                     }
 
-                    // Skips stopping when nothing with audio was opened.
-                    if (mediaPlayer.HasAudio == true)
-                        mediaPlayer.Stop();
+                    // Also stops a play that waits for the file to finish opening.
+                    mediaPlayer.Stop();
                 }
             }
         }

@@ -120,8 +120,8 @@ namespace belvezo.Programs
             XDocument doc = XDocument.Load(tagFileName);
             XmlSchemaSet schema = new XmlSchemaSet();
             schema.Add(null, "schemas\\TagList.xsd");
-            // Validation errors are reported but loading continues, so a missing attribute below
-            // still throws.
+            // Validation errors are reported but loading continues with the entries that have all
+            // three attributes.
             doc.Validate(schema, (sender, e) =>
                 {
                     errors += string.Format("{0}({1}): {2}\r\n", Path.GetFullPath(tagFileName), e.Exception.LineNumber, e.Exception.Message);
@@ -131,6 +131,7 @@ namespace belvezo.Programs
                 MessageBox.Show(errors, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
 
             foreach (XElement element in from node in doc.Descendants("TagList").Descendants("Tag")
+                                         where node.Attribute("Name") != null && node.Attribute("Language") != null && node.Attribute("Text") != null
                                          select node)
             {
                 Add(element.Attribute("Name").Value, element.Attribute("Language").Value, element.Attribute("Text").Value);

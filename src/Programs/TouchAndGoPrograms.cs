@@ -90,9 +90,9 @@ namespace belvezo.Programs
             {
                 try
                 {
-                    // An element with a non-numeric index makes this lookup throw, and the empty
-                    // catch then skips saving that slot.
-                    XmlNode node = doc.DocumentElement.GetElementsByTagName("Program").Cast<XmlNode>().Where(n => n.Attributes["Index"] != null && int.Parse(n.Attributes["Index"].Value) == key).FirstOrDefault();
+                    // Elements the loader skips (no number as Index, no ProgramPackage) are not
+                    // reused, so the slot gets a new element instead.
+                    XmlNode node = doc.DocumentElement.GetElementsByTagName("Program").Cast<XmlNode>().Where(n => n.Attributes["Index"] != null && n.Attributes["ProgramPackage"] != null && int.TryParse(n.Attributes["Index"].Value, out int index) && index == key).FirstOrDefault();
                     if (node != null)
                     {
                         node.Attributes["ProgramPackage"].Value = Programs[key];

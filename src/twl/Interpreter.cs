@@ -375,7 +375,7 @@ namespace belvezo.twl
 			// interpreter is left unloaded.
 			UnloadProgram( );
 
-			BinaryReader br = new BinaryReader ( new FileStream ( filename, FileMode.Open, FileAccess.Read ) );
+			using BinaryReader br = new BinaryReader ( new FileStream ( filename, FileMode.Open, FileAccess.Read ) );
 
 			loop_done = false;
 			// Import header: a series of zero-terminated names, each followed by a 16-bit address,
@@ -741,8 +741,8 @@ namespace belvezo.twl
 					try
 					{
 						EvalAddr ( func_addr );
-						// If the stack is empty, for example after _EXIT, the caller receives a
-						// TwlNull instead of an exception.
+						// If the stack is empty, the caller receives a TwlNull instead of an
+						// exception.
 						if ( stack.Count > 0 )
 							return pop ();
 						else
@@ -787,9 +787,9 @@ namespace belvezo.twl
 						    push_d ( local_vars [ code [ instr_no ].addr ].Clone () );
 						    return 0;
 
-						// _EXIT returns without pushing a value. A _CALL_PROC that reaches a
-						// function ending in _EXIT would then pop a value belonging to the caller.
+						// _EXIT pushes its null operand, so a caller that pops finds its result.
 						case _EXIT:
+						    push_c (code[instr_no]);
 						    return 0;
 
 						case _NOP:
