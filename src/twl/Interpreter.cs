@@ -508,7 +508,7 @@ namespace belvezo.twl
                 {
                     default:
                         // _EOF: Ende des Codes erreicht, Datei schließen.
-                        if (instruction.instr_type == 0xFF)
+                        if (instruction.instr_type == _EOF)
                         {
                             br.Close();
                             loop_done = true;
@@ -602,7 +602,7 @@ namespace belvezo.twl
                     case _RET_L:
                         // Every address-style operand is a signed 16-bit value, so code indices
                         // and variable slots above 32767 cannot be encoded.
-                        instruction.addr = (int)br.ReadInt16();
+                        instruction.addr = br.ReadInt16();
                         instruction.data = new TwlInt(instruction.addr);
                         break;
 
@@ -629,7 +629,7 @@ namespace belvezo.twl
 							// rewritten to the index in native_functions, so at run time addr is a
 							// direct table index. For example, an import of "print" recorded at -3
 							// turns a call-ext with operand -3 into one with operand 2.
-							if ( (int) native_function_addr [ j ] == (int) code [ i ].data.Value )
+							if ( native_function_addr [ j ] == (int) code [ i ].data.Value )
 							{
 								TInstruction instr2 = code [ i ];
 
@@ -1088,12 +1088,12 @@ namespace belvezo.twl
         public static void lsd_set_text(Interpreter interpreter)
         {
             StdLib.twi_to_int(interpreter);
-            TwlData d15 = interpreter.pop();
+            TwlData d3 = interpreter.pop();
             StdLib.twi_to_int(interpreter);
-            TwlData d13 = interpreter.pop();
-            TwlData d11 = interpreter.pop();
+            TwlData d2 = interpreter.pop();
+            TwlData d1 = interpreter.pop();
 
-            interpreter.MeltaTroLedScoreDisplay.Display.SetText((byte)(int)d15.Value, (byte)(int)d13.Value, d11.ToString());
+            interpreter.MeltaTroLedScoreDisplay.Display.SetText((byte)(int)d3.Value, (byte)(int)d2.Value, d1.ToString());
             interpreter.push_d(new TwlNull());
         }
 

@@ -141,9 +141,9 @@ namespace belvezo.twl
             TwlData td = interpreter.pop();
             Type ty = td.GetType();
             if (ty == typeof(TwlString)) {
-                string runText = (string)td.Value;
+                string text = (string)td.Value;
                 List<TwlData> list = new List<TwlData>();
-                foreach (char c in runText.ToCharArray()) {
+                foreach (char c in text.ToCharArray()) {
                     list.Add(new TwlChar(c));
                 }
                 interpreter.push_d(new TwlArray(list));
@@ -435,7 +435,7 @@ namespace belvezo.twl
             System.Windows.Media.Color color = interpreter.MeltaTroInterface.GetColorAt((int)x.Value, (int)y.Value);
             // Packs the colour in the same 0xBBGGRR layout that light_on reads, so a read value
             // can be passed back unchanged.
-            int v = (int)((byte)color.R | ((int)((int)((byte)(color.G)) << 8)) | ((int)((int)((byte)(color.B)) << 16)));
+            int v = color.R | (color.G << 8) | (color.B << 16);
             interpreter.push_d(new TwlInt(v));
         }
 
