@@ -224,11 +224,9 @@ namespace belvezo.Programs
     {
       // Any player number folds to 0 or 1, so 2 means the left half and 3 the right.
       player %= 2;
-      System.Int32 ysize = Height;
-      System.Int32 xsize = Width;
-      for (int y = 0; y < ysize; y++)
+      for (int y = 0; y < Height; y++)
       {
-        for (int x = player * (xsize / 2); x < (player * (xsize / 2)) + (xsize / 2); x++)
+        for (int x = player * (Width / 2); x < (player * (Width / 2)) + (Width / 2); x++)
         {
           if (GetColorAt(x, y) != MeltaTroColors.Black)
           {
@@ -310,10 +308,9 @@ namespace belvezo.Programs
         ResetStartTime();
 
         ProgramRunning = true;
-        var app = ((App)App.Current);
         // The periodic status timer is built on the application dispatcher, so programTimer may
         // still be null shortly after this returns.
-        app.Dispatcher.BeginInvoke(new Action(() =>
+        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
         {
           programTimer = new Multimedia.Timer();
           programTimer.Period = TIME_SLICE;
@@ -349,7 +346,7 @@ namespace belvezo.Programs
         UpdateProgramState();
         ProgramRunning = false;
       }
-      ((App)Application.Current).Dispatcher.BeginInvoke(new SimpleDelegate(() =>
+      Application.Current.Dispatcher.BeginInvoke(new SimpleDelegate(() =>
         {
         }), DispatcherPriority.SystemIdle, null);
     }
@@ -368,7 +365,7 @@ namespace belvezo.Programs
         UpdateProgramState();
         ProgramRunning = false;
       }
-      ((App)Application.Current).Dispatcher.BeginInvoke(new Action(() =>
+      Application.Current.Dispatcher.BeginInvoke(new Action(() =>
       {
       }));
     }

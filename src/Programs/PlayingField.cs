@@ -47,7 +47,7 @@ namespace belvezo.Programs
             {
                 // Stored back as a rounded percentage, so setting AbsoluteValue and reading it
                 // again can return a slightly different number. MaxSize must not be zero.
-                Value = (int)Math.Round(value * 100.0 / (double)MaxSize);
+                Value = (int)Math.Round(value * 100.0 / MaxSize);
             }
         }
 

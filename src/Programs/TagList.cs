@@ -209,24 +209,24 @@ namespace belvezo.Programs
         {
             // The private constructor loads and sorts the imported file but does not touch the
             // shared instance.
-            foreach (Tag itag in new TagList(path))
+            foreach (Tag importedTag in new TagList(path))
             {
-                Tag ltag = null;
+                Tag localTag = null;
                 foreach (Tag search_tag in _tags)
                 {
-                    if (itag.Name == search_tag.Name)
-                        ltag = search_tag;
+                    if (importedTag.Name == search_tag.Name)
+                        localTag = search_tag;
                 }
 
-                if (ltag != null)
+                if (localTag != null)
                 {
-                    foreach (string lang in itag.Values.Keys)
+                    foreach (string lang in importedTag.Values.Keys)
                     {
-                        ltag.Values[lang] = itag.Values[lang];
+                        localTag.Values[lang] = importedTag.Values[lang];
                     }
                 }
                 else
-                    _tags.Add(itag);
+                    _tags.Add(importedTag);
             }
 
             Save();

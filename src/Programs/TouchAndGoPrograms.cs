@@ -51,9 +51,9 @@ namespace belvezo.Programs
         /// </summary>
         public void ForEach(ForEachDelegate d)
         {
-            foreach (var pkg in Programs.Keys.OrderBy(k => k))
+            foreach (var index in Programs.Keys.OrderBy(k => k))
             {
-                d(pkg, Programs[pkg]);
+                d(index, Programs[index]);
             }
         }
 
