@@ -26,8 +26,8 @@ namespace belvezo.Controls
 
         public ImageSource ImageSource
         {
-            get { return this.imgMessagePanel.ImageSource; }
-            set { this.imgMessagePanel.ImageSource = value; }
+            get { return this.ImageMaskBrush.ImageSource; }
+            set { this.ImageMaskBrush.ImageSource = value; }
         }
 
         public new Brush Foreground

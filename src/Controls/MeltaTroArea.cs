@@ -30,7 +30,7 @@ namespace belvezo.Controls
 		/// Remembers the field last pressed so that the mouse-up event reports the same position
 		/// even when the mouse is released elsewhere.
 		/// </summary>
-		private Position cpos = new Position(0, 0);
+		private Position pressedPosition = new Position(0, 0);
 
 		private const int MaxAreaWidth = 24;
 		private const int MaxAreaHeight = 24;
@@ -284,7 +284,7 @@ namespace belvezo.Controls
 		{
 			if (this.AreaMouseUp != null)
 			{
-				this.AreaMouseUp(this, this.cpos);
+				this.AreaMouseUp(this, this.pressedPosition);
 			}
 		}
 
@@ -294,11 +294,11 @@ namespace belvezo.Controls
 			int tag = (int)image.Tag;
 			// Position: X-Koordinate = i % w, Y-Koordinate i / w
 
-			this.cpos = new Position(tag % this.AreaWidth, tag / this.AreaWidth);
+			this.pressedPosition = new Position(tag % this.AreaWidth, tag / this.AreaWidth);
 
 			if (this.AreaMouseDown != null)
 			{
-				this.AreaMouseDown(this, this.cpos);
+				this.AreaMouseDown(this, this.pressedPosition);
 			}
 		}
 	}

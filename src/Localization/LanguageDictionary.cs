@@ -87,9 +87,9 @@ namespace belvezo.Localization
     {
       // Without a text for this culture, ResourceManager falls back along the parent cultures to
       // the neutral resources.
-      var code = ResourceManager.GetString(fieldName, CurrentCulture);
+      var text = ResourceManager.GetString(fieldName, CurrentCulture);
       // Missing keys show as ?key? so gaps are visible in the UI instead of blank.
-      return code ?? ("?" + fieldName + "?");
+      return text ?? ("?" + fieldName + "?");
     }
 
     public event PropertyChangedEventHandler PropertyChanged;

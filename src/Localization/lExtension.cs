@@ -53,8 +53,7 @@ namespace belvezo.Localization
                 // Calling ProvideValue on the binding, rather than returning the Binding object
                 // itself, attaches it to the target property that the service provider supplies.
                 // This is why the declared return type is BindingExpression.
-                var b2 = binding.ProvideValue(serviceProvider);
-                return b2;
+                return binding.ProvideValue(serviceProvider);
             }
 
             // Reached when the extension is used with no path at all. This is a XAML authoring

@@ -55,9 +55,9 @@ namespace belvezo.Pages
         {
             this.initialized = false;
             this.cbModelName.Items.Clear();
-            foreach(var meltatro in Helpers.AllMeltaTroModels())
+            foreach(var model in Helpers.AllMeltaTroModels())
             {
-                this.cbModelName.Items.Add(meltatro);
+                this.cbModelName.Items.Add(model);
             }
             // This fires SelectionChanged, but the handler ignores it while not initialized. The
             // program's own model is selected further down.

@@ -46,7 +46,7 @@ namespace belvezo.Pages
 		{
 			MeltaTroProgramRating rating = new MeltaTroProgramRating(null, null);
 			ProgramPackage package = new ProgramPackage(rating);
-			XTWProgram program = new XTWProgram((MeltaTroInterface)null, package);
+			XTWProgram program = new XTWProgram(null, package);
 			// Time-limited mode is scored by hits and the other modes by time; keep this in step
 			// with the rating mode set in SaveProgramPackage.
 			rating.RatingMode = (pm == ProgramMode.ProgramTime) ? RatingMode.Hits : RatingMode.Time;

@@ -72,10 +72,9 @@ public partial class ProgramSimulatorPage : Page
             // Margin offset example: with MarginLeft 2, absolute column 5 becomes program column
             // 3. Presses outside the playing field still light the button but never reach the
             // program.
-            int n = x - meltatro.MarginLeft;
-            int m = y - meltatro.MarginTop;
-            //
-            if (n >= 0 && n < meltatro.Width && m >= 0 && m < meltatro.Height)
+            int fieldX = x - meltatro.MarginLeft;
+            int fieldY = y - meltatro.MarginTop;
+            if (fieldX >= 0 && fieldX < meltatro.Width && fieldY >= 0 && fieldY < meltatro.Height)
             {
                 // ProgramType has already been normalised to "t", "x" or "n" by LoadProgram, so
                 // "n" falls through silently.
@@ -84,11 +83,11 @@ public partial class ProgramSimulatorPage : Page
                     case "t":
                         if (interpreter.FunctionExists("button_pressed"))
                         {
-                            interpreter.Eval("button_pressed", new TwlData[] { new TwlInt(n), new TwlInt(m) });
+                            interpreter.Eval("button_pressed", new TwlData[] { new TwlInt(fieldX), new TwlInt(fieldY) });
                         }
                         break;
                     case "x":
-                        xtwpProgram?.ButtonPressed(n, m);
+                        xtwpProgram?.ButtonPressed(fieldX, fieldY);
                         break;
                 }
             }
@@ -107,21 +106,20 @@ public partial class ProgramSimulatorPage : Page
     {
         try
         {
-            int n = x - meltatro.MarginLeft;
-            int m = y - meltatro.MarginTop;
-            //
-            if (n >= 0 && n < meltatro.Width && m >= 0 && m < meltatro.Height)
+            int fieldX = x - meltatro.MarginLeft;
+            int fieldY = y - meltatro.MarginTop;
+            if (fieldX >= 0 && fieldX < meltatro.Width && fieldY >= 0 && fieldY < meltatro.Height)
             {
                 switch (ProgramPackage.ProgramType)
                 {
                     case "t":
                         if (interpreter.FunctionExists("button_released"))
                         {
-                            interpreter.Eval("button_released", new TwlData[] { new TwlInt(n), new TwlInt(m) });
+                            interpreter.Eval("button_released", new TwlData[] { new TwlInt(fieldX), new TwlInt(fieldY) });
                         }
                         break;
                     case "x":
-                        xtwpProgram?.ButtonReleased(n, m);
+                        xtwpProgram?.ButtonReleased(fieldX, fieldY);
                         break;
                 }
             }
@@ -133,7 +131,7 @@ public partial class ProgramSimulatorPage : Page
         }
     }
 
-    private delegate void PerformTimerFunktionDelegate(Multimedia.Timer t);
+    private delegate void PerformTimerFunctionDelegate(Multimedia.Timer t);
     /// <summary>
     /// Timer callbacks arrive off the UI thread, so the call re-enters itself through the
     /// Dispatcher before touching the program or controls.
@@ -142,7 +140,7 @@ public partial class ProgramSimulatorPage : Page
     {
         if (!Dispatcher.CheckAccess())
         {
-            Dispatcher.Invoke(new PerformTimerFunktionDelegate(PerformTimerFunction), [t]);
+            Dispatcher.Invoke(new PerformTimerFunctionDelegate(PerformTimerFunction), [t]);
             return;
         }
         try
@@ -181,9 +179,7 @@ public partial class ProgramSimulatorPage : Page
             meltatro.ResetProgramState();
             meltatroArea.AreaWidth = Properties.Settings.Default.DefaultMeltaTroWidth;
             meltatroArea.AreaHeight = Properties.Settings.Default.DefaultMeltaTroHeight;
-            //
             meltatro.SetMargin(ProgramPackage.PlayingField);
-            //
             try
             {
                 // Both long and short type names are accepted, then replaced by a lowercase single
